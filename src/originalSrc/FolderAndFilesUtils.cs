@@ -15,7 +15,7 @@ namespace GenericUnits.Utils
         /// <param name="filename">Имя файла</param>
         public static string UniqAndValidFileName(string path, string filename = "")
         {
-            path = path.Replace('/', '_');
+            if (Path.DirectorySeparatorChar != '/') path = path.Replace('/', '_');
             var elements = path.Split(Path.DirectorySeparatorChar);
             if (filename.Length == 0)
             {
@@ -72,11 +72,7 @@ namespace GenericUnits.Utils
                     File.Move(file, FolderAndFilesUtils.UniqAndValidFileName(to + Path.DirectorySeparatorChar + Path.GetFileName(file)));
                 }
 
-                var dirs = Directory.EnumerateDirectories(dir);
-                foreach (var eachdir in dirs)
-                {
-                    MoveSubFoldersFiles(to, eachdir);
-                }
+                MoveSubFoldersFiles(to, dir);
             }
         }
     }

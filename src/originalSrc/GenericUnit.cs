@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using ItrisLib.ManageProcesses;
 using ItrisLib;
 using System.IO.Compression;
 

@@ -37,6 +37,7 @@ namespace GenericUnits
 
         public static void NoCrashReportOnFailure()
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return;   // No crash report dialog off Windows
             SetUnhandledExceptionFilter(EmergencyExitFilter);
             SetErrorMode(SetErrorMode(0) | 2);
         }
