@@ -118,7 +118,7 @@ namespace GenericUnits.Tests
         }
 
         [Fact]
-        public void DeviceChoiceAsksAgainUntilAValidIndexIsTyped()
+        public void DeviceChoiceAsksAgainUntilAValidIndexIsTypedAndIsCancelledAtTheEndOfTheInput()
         {
             string _Project = WriteProject("two.xml", Plant.Replace("</Project>", "<Device name='PLC_2' cputype='S7' subtype='CPU 315'><Folder name='Blocks'><Block name='Second' type='FC' language='STL'>NOP 0</Block></Folder></Device></Project>"));
 
@@ -129,6 +129,11 @@ namespace GenericUnits.Tests
             Assert.Contains("PI:Exporting Unit Second:255", _Output);
             Assert.DoesNotContain("PI:Exporting Unit Main:255", _Output);
             Assert.True(File.Exists(Path.Combine(Folder, "two_PLC_2.zip")));
+
+            string _Cancelled = Export(_Project, "2\n");
+            Assert.EndsWith("PI:Exportation finished:100\nST:Job_Done\n", _Cancelled);
+            Assert.Contains("I:Invalid project selected, please try again\n" + _List + "PI:Error during device selection:255\n", _Cancelled);
+            Assert.Contains("PI:Finished, imported 0% of the code:100\nST:Job_Done\n", Import(_Project, Path.Combine(Folder, "two_PLC_2.zip")));
         }
 
         [Fact]
@@ -181,6 +186,8 @@ namespace GenericUnits.Tests
             File.WriteAllText(Path.Combine(_Content, "codeHierarchy.xml"), AbstractCodeHierarchy.NewDevice("V15", "Plant", "PLC_1").ToCodeHierarchy());
             ZipFile.CreateFromDirectory(_Content, Path.Combine(Folder, "empty.zip"));
             Assert.EndsWith("FE:Cannot find any file to import\n", Run("", "FE:", _Project, Path.Combine(Folder, "empty.zip")));
+            ZipFile.CreateFromDirectory(Directory.CreateDirectory(Path.Combine(Folder, "nothing")).FullName, Path.Combine(Folder, "nothing.zip"));
+            Assert.EndsWith("FE:Cannot find any file to import\n", Run("", "FE:", _Project, Path.Combine(Folder, "nothing.zip")));
             Assert.Equal(Plant, File.ReadAllText(_Project));
         }
 
@@ -205,6 +212,23 @@ namespace GenericUnits.Tests
                 File.Delete(_Placed);
                 File.Delete(_Copy);
             }
+        }
+
+        /// <summary>
+        /// A caller whose Openness setup folder does not name the program
+        /// </summary>
+        private class OtherSetupExporter : ExampleExporter
+        {
+            protected override string GetOpennessSetupFolderImplementation()
+            {
+                return "/opt/Siemens/Automation/Portal V15/PublicAPI";
+            }
+        }
+
+        [Fact]
+        public void WorkbenchIdentifierIsEmptyWhenTheSetupFolderDoesNotNameTheProgram()
+        {
+            Assert.Equal("", new OtherSetupExporter().GetWorkbenchIdentifyingString());
         }
     }
 }

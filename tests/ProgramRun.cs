@@ -26,7 +26,11 @@ namespace GenericUnits.Tests
             Console.SetOut(this);
             Console.SetIn(new StringReader(input));
             GenericDefaultEntryPoint.ResetAbortionState();
-            MainThread = new Thread(() => Program.Main(args));
+            MainThread = new Thread(() =>
+            {
+                try { Program.Main(args); }
+                catch (Exception _Except) { Write("Crashed: " + _Except); }    // In the output, and not the end of the test runner
+            });
             MainThread.Start();
         }
 

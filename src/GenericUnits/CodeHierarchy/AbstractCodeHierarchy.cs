@@ -9,15 +9,18 @@ namespace GenericUnits.CodeHierarchy {
         }
 
         public static AbstractedTreeDevice FromCodeHierarchy(String CodeHierarchyXmlPath) {
-            XmlReader code = XmlReader.Create(CodeHierarchyXmlPath);
+            XmlReader code = null;
             AbstractedTreeDevice device = null;
             try {
+                code = XmlReader.Create(CodeHierarchyXmlPath);
                 device = AbstractedTreeDevice.FromCodeHierarchy(ref code);
             } catch(Exception e) {
                 OutputFormatter.OutputException(e);
                 device = null;
             }
-            code.Close();
+            if(code != null) {
+                code.Close();
+            }
             return device;
         }
 

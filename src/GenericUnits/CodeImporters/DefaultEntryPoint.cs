@@ -25,7 +25,7 @@ namespace GenericUnits.CodeImporters {
             } else if(devices.Length > 1) {
                 deviceNumber = ReadDeviceNumber(devices);
             }
-            return importer.SetDevice(deviceNumber);
+            return deviceNumber != -1 && importer.SetDevice(deviceNumber);
         }
 
         /// <summary>

@@ -235,7 +235,7 @@ namespace GenericUnits
 					break;
 				}
 			}
-			if (i >= path.Length) {
+			if (index < 0 || i >= path.Length) {
 				return "";
 			}
 			return path.Substring (index, i - index).Replace (" ", "").ToUpper ();

@@ -125,7 +125,10 @@ namespace GenericUnits
             int _DeviceNumber = -1;
             while( IsAbortRequested() == false && _DeviceNumber == -1 )
             {
-                string _DeviceNumberRead = Console.ReadLine().Trim();
+                string _DeviceNumberRead = Console.ReadLine();
+                if( _DeviceNumberRead == null )
+                    return -1;  // End of the input, cancel
+                _DeviceNumberRead = _DeviceNumberRead.Trim();
 
                 try
                 {

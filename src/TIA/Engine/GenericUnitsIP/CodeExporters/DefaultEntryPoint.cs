@@ -106,7 +106,7 @@ namespace GenericUnits.CodeExporters
             if (Devices.Length > 1)
                 DeviceNumber = ReadDeviceNumber(Devices);
 
-            return exporter.SetDevice(DeviceNumber);
+            return DeviceNumber != -1 && exporter.SetDevice(DeviceNumber);
         }
 
         private static void CountExportSuccesses(AbstractedTreeElement element, out int subUnitsAmnt, out int exportedSubUnitsAmnt)
